@@ -12,4 +12,10 @@ internal static class ErrorConstants
     /// </summary>
     internal const string UNINITIALIZED_RESULT_CODE = "uninitialized_result";
     internal const string UNINITIALIZED_RESULT_DESCRIPTION = "The result was not initialized.";
+    /// <summary>
+    /// This is the error that the mediator returns for an exception thrown by a handler or a
+    /// behavior, where the response type is an IErrorOr.
+    /// </summary>
+    internal const string UNEXPECTED_EXCEPTION_CODE = "unexpected_exception";
+    internal const string UNEXPECTED_EXCEPTION_DESCRIPTION = "An unexpected exception occurred.";
 }
