@@ -1,0 +1,5 @@
+using HiMediator.Results;
+
+namespace HiMediator.Example;
+
+public sealed record Divide(int Dividend, int Divisor) : IRequest<ErrorOr<int>>;

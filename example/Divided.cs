@@ -1,0 +1,3 @@
+namespace HiMediator.Example;
+
+public sealed record Divided(int Dividend, int Divisor) : INotification;
